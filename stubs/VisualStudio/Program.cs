@@ -92,8 +92,8 @@ namespace VisualStudio
 			AddIn.OnConnection( application, ext_ConnectMode.ext_cm_AfterStartup, addInObject, ref custom );
 		}
 
-		// Runs ITEM, a menu caption or a full command name, on text with the first occurrence of
-		// selected selected (or an empty selection at its end), and returns the changed text.
+		// Runs item, a menu caption or a full command name, on text with the first occurrence
+		// of selected (or an empty selection at its end), and returns the changed text.
 		public string Run( string text, string item, string selected )
 		{
 			Text = text;
