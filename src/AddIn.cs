@@ -312,8 +312,7 @@ namespace WiXHelper
 			// Random.Next upper bound is exclusive, so the first character is one of 'a' to 'e';
 			// starting with a letter keeps the identifier from beginning with a digit.
 			string Result = ( (char)rand.Next( 97, 102 ) ).ToString( );
-			Guid TempGuid = Guid.NewGuid( );
-			string GuidStr = TempGuid.ToString( "N" );
+			string GuidStr = Guid.NewGuid( ).ToString( "N" );
 			for( int i = 0; i < ( length - 1 ); i++ )
 				Result += GuidStr.Substring( rand.Next( 0, 31 ), 1 );
 			return Result;
