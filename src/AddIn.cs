@@ -246,7 +246,7 @@ namespace WiXHelper
 <File Id=""{0}"" Name=""{1}"" LongName="""" DiskId=""1"" Source="""" Vital=""yes""{2}";
 			// Closes the File element as self-closing when no shortcut is wanted; it fills the
 			// same {2} slot the shortcut block uses.
-			const string xmlUnusedTag = " />\r\n";
+			const string xmlNoShortcutTag = " />\r\n";
 			// The Directory value is a placeholder listing two choices separated by a bar; the
 			// user must keep one before the markup is valid.
 			const string xmlShortcutTag = @">
@@ -265,7 +265,7 @@ namespace WiXHelper
 							xmlTag,
 							GenerateId( 10 ),
 							GenerateRandomShortFilename( ),
-							xmlUnusedTag
+							xmlNoShortcutTag
 						),
 						(int)vsInsertFlags.vsInsertFlagsContainNewText
 					);
